@@ -77,6 +77,7 @@ namespace ERP
             {
                 Console.WriteLine("Error: " + ex);
                 ret.Correcto = false;
+                ret.Mensaje = ex.Message;
                 uComun.mensaje_error("Error Inicializando DS", cComun.enumClase.uSistema, xComun.enum_errores.error_general, ret.Mensaje);
                 uComun.mensaje_error("Error Inicializando DS", cComun.enumClase.uSistema, xComun.enum_errores.error_general, ex.Message);
             }

@@ -5,7 +5,8 @@ using System.Xml.Serialization;
 namespace xCore
 {
     /// <summary>
-    /// The settings of coreConfig.XML: the program's folder and the SQL Server connection.
+    /// The settings of coreConfig.XML: the program's folder, the SQL Server connection and
+    /// the code that closes the keypad (none when CodigoSalida is missing).
     /// </summary>
     public class uCoreConfig
     {
@@ -14,6 +15,7 @@ namespace xCore
         public string BaseDATOS { get; set; }
         public string Login { get; set; }
         public string Pass { get; set; }
+        public string CodigoSalida { get; set; }
 
         /// <summary>
         /// Reads the XML file into coreConfig. Correcto is false when the file is missing or unreadable.

@@ -369,7 +369,7 @@ namespace ERP.ACCESS.Windows
                                     SystemSounds.Hand.Play();
                                 }
                             }
-                            else if(visor.Password.Trim() == "12345")
+                            else if(visor.Password.Trim() == uSistema.coreConfig.CodigoSalida)
                                 this.Close();
                             else SystemSounds.Hand.Play();
                         }
@@ -388,6 +388,8 @@ namespace ERP.ACCESS.Windows
         private void hideFotoInvoker() 
         {
             if (this.Dispatcher.CheckAccess()) {
+                // A newer entry clears hideFoto while its photo is up: a hide queued before it is dropped.
+                if (!hideFoto) return;
                 fotografia.Visibility = Visibility.Hidden;
                 Anuncio.Text = "";
             }
