@@ -443,18 +443,18 @@ namespace ERP.ACCESS.Windows
             hideFoto = true;
             if (e.Key == Key.Return)
             {
-                Button TxtValorDatosAlumno = new Button();
-                TxtValorDatosAlumno.Name = "enter";
-                TxtValorDatosAlumno.Content = "";
-                btn_PRESS(TxtValorDatosAlumno, new RoutedEventArgs());
+                Button botonTecla = new Button();
+                botonTecla.Name = "enter";
+                botonTecla.Content = "";
+                btn_PRESS(botonTecla, new RoutedEventArgs());
             }
             else
                 if (e.Key == Key.Escape)
                 {
-                    Button TxtValorDatosAlumno = new Button();
-                    TxtValorDatosAlumno.Name = "cancel";
-                    TxtValorDatosAlumno.Content = "";
-                    btn_PRESS(TxtValorDatosAlumno, new RoutedEventArgs());
+                    Button botonTecla = new Button();
+                    botonTecla.Name = "cancel";
+                    botonTecla.Content = "";
+                    btn_PRESS(botonTecla, new RoutedEventArgs());
                 }
         }
 
