@@ -34,7 +34,7 @@ namespace ERP.ACCESS
                         retorno = SistemaACCESS.cargar_ds();
                         if (retorno.Correcto)
                         {                            
-                            uSistema.userDataAndPrivileges.Usuario = new uUsuario("usuario", "Usuario Base", true, ""); ;
+                            uSistema.userDataAndPrivileges.Usuario = new uUsuario("usuario", "Usuario Base", true, "");
 
                             wBotoneraModern wBotonera = new wBotoneraModern();
                             wBotonera.Show();
